@@ -29,11 +29,11 @@ namespace OfdOnlineView
                 x.MultipartHeadersLengthLimit = int.MaxValue;
             });
             services.AddCors(options => options.AddPolicy("AllowAll",
-                    p => p.AllowAnyOrigin()
+                    p => p.SetIsOriginAllowed(origin => true)
                         .AllowAnyMethod()
                         .AllowAnyHeader()
                         .AllowCredentials()));
-            services.AddControllersWithViews();
+            services.AddControllersWithViews().AddWebApiConventions();
             // Registers the singleton IMemoryCache that OfdToPdfController receives, so cached
             // PDFs are shared across requests.
             services.AddMemoryCache();
@@ -63,6 +63,7 @@ namespace OfdOnlineView
             app.UseCors("AllowAll");
             app.UseAuthentication();
             app.UseAuthorization();
+            app.UseEndpoints(endpoints => endpoints.MapControllers());
         }
     }
 }

@@ -69,18 +69,16 @@ namespace OfdOnlineView.Controllers
             var taskid = Guid.NewGuid().ToString("N");
             input.ClientData = taskid;
             input.ListOfdFileInput = new List<OfdFileInput>() { new OfdFileInput() { OfdFileID = taskid, FileName = "123", OfdFileDataBase64 = ofdContentBase64 } };
-            var url = "http://127.0.0.1:9300/OfdFileToPdf";
             var postdata = JsonConvert.SerializeObject(input);
             NameValueCollection param = new NameValueCollection();
             param.Add("input", postdata);
             WebClient wc = new WebClient();
-            byte[] arr = wc.UploadValues(url, "POST", param);
+            byte[] arr = wc.UploadValues(AppParam.OfdToPdfUrl, "POST", param);
 
             var strout = System.Text.Encoding.UTF8.GetString(arr);
             var outputInfo = JsonConvert.DeserializeObject<OfdToPdfOutput>(strout);
             // Only the first output entry is read, because exactly one file is sent.
             var stroutput64 = outputInfo.ListOfdFileOutput[0].PdfDataBase64;
-            var newbytes = Convert.FromBase64String(stroutput64);
             #region 转换为httpResponseMessage
             HttpResponseMessage result = new HttpResponseMessage();
             // An empty PDF string is reported as 410 Gone rather than as an error.

@@ -144,8 +144,8 @@ namespace OfdOnlineView.Controllers
                 //获取pdf的base64格式
                 var tempstr64 = outputinfo.ListOfdFileOutput[0].PdfDataBase64;
                 // The key is the id echoed back by the converter, which readPDF expects as its
-                // file parameter. No expiry options are given here.
-                _memoryCache.Set(ofdFileInfo.OfdFileID, tempstr64);
+                // file parameter. An entry that readPDF never fetches expires after ten minutes.
+                _memoryCache.Set(ofdFileInfo.OfdFileID, tempstr64, TimeSpan.FromMinutes(10));
                 return Json(new { state = 200, picid = ofdFileInfo.OfdFileID, base64pdf = tempstr64 });
             }
             catch (Exception ex)

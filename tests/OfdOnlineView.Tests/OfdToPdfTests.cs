@@ -7,6 +7,10 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Caching.Memory;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Internal;
+using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ofdrw.Net.Core.Models;
@@ -24,6 +28,7 @@ namespace OfdOnlineView.Tests
     {
         public HttpClient Client { get; } = new HttpClient();
         public byte[] Ofd { get; }
+        public TestClock Clock { get; } = new TestClock();
         private readonly IWebHost _host;
 
         public ServiceFixture()
@@ -31,6 +36,8 @@ namespace OfdOnlineView.Tests
             var converter = new Uri(AppParam.OfdToPdfUrl);
             Task.Run(() => OfdConverter.Program.Main(new[] { "--urls", converter.GetLeftPart(UriPartial.Authority) }));
             _host = Program.BuildWebHost(new string[0]);
+            // The memory cache is made on the first request, with the clock set here.
+            _host.Services.GetRequiredService<IOptions<MemoryCacheOptions>>().Value.Clock = Clock;
             _host.Start();
             Client.BaseAddress = new Uri(AppParam.WebUrl);
             WaitForPort(converter.Port);
@@ -87,6 +94,11 @@ namespace OfdOnlineView.Tests
         }
     }
 
+    public class TestClock : ISystemClock
+    {
+        public DateTimeOffset UtcNow { get; set; } = DateTimeOffset.UtcNow;
+    }
+
     public class OfdToPdfTests : IClassFixture<ServiceFixture>
     {
         private readonly ServiceFixture _service;
@@ -122,6 +134,11 @@ namespace OfdOnlineView.Tests
             Assert.Equal("application/pdf", first.Content.Headers.ContentType.MediaType);
             Assert.Equal(Convert.FromBase64String((string)result["base64pdf"]), await first.Content.ReadAsByteArrayAsync());
             Assert.Equal(HttpStatusCode.Gone, (await _service.Client.GetAsync(url)).StatusCode);
+
+            // A PDF that is never fetched leaves the cache after ten minutes.
+            var unread = await _service.TransToPdf(_service.Ofd);
+            _service.Clock.UtcNow += TimeSpan.FromMinutes(11);
+            Assert.Equal(HttpStatusCode.Gone, (await _service.Client.GetAsync("OfdToPdf/readPDF?file=" + unread["picid"])).StatusCode);
         }
 
         [Fact]

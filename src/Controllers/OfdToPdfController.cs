@@ -142,7 +142,7 @@ namespace OfdOnlineView.Controllers
                     return Json(new { state = 500, Message = "转pdf失败！" + ofdFileInfo.Message });
                 }
                 //获取pdf的base64格式
-                var tempstr64 = outputinfo.ListOfdFileOutput[0].PdfDataBase64;
+                var tempstr64 = ofdFileInfo.PdfDataBase64;
                 // The key is the id echoed back by the converter, which readPDF expects as its
                 // file parameter. An entry that readPDF never fetches expires after ten minutes.
                 _memoryCache.Set(ofdFileInfo.OfdFileID, tempstr64, TimeSpan.FromMinutes(10));
@@ -169,8 +169,7 @@ namespace OfdOnlineView.Controllers
             // in the single form field "input".
             byte[] arr = wc.UploadValues(AppParam.OfdToPdfUrl, "POST", param);
             var strout = System.Text.Encoding.UTF8.GetString(arr);
-            var outputInfo = JsonConvert.DeserializeObject<OfdToPdfOutput>(strout);
-            return outputInfo;
+            return JsonConvert.DeserializeObject<OfdToPdfOutput>(strout);
         }
         #endregion
 

@@ -24,7 +24,7 @@ namespace OfdOnlineView
 
         public static IWebHost BuildWebHost(string[] args)
         {
-            var builder = new Microsoft.Extensions.Configuration.ConfigurationBuilder()
+            var builder = new ConfigurationBuilder()
              .SetBasePath(Environment.CurrentDirectory)
                    .AddJsonFile("host.json");
             var config = builder.Build();
